@@ -1,0 +1,23 @@
+using System.Windows;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using NStorage;
+
+namespace NStorageReader
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            Assembly a = Assembly.Load("TestClasses");
+
+            Window tmpWind = new ReaderWindow();
+            this.MainWindow = tmpWind;
+            
+            MainWindow.Show();
+        }
+    }
+}
