@@ -61,10 +61,10 @@ namespace NStorage
 
         static Utilities()
         {
-            StreamReaderCharLenField = StreamReaderType.GetField("charLen", BindingFlags.NonPublic | BindingFlags.Instance);
-            StreamReaderCharPosField = StreamReaderType.GetField("charPos", BindingFlags.NonPublic | BindingFlags.Instance);
-            StreamReaderByteLenField = StreamReaderType.GetField("byteLen", BindingFlags.NonPublic | BindingFlags.Instance);
-            StreamReaderBytePosField = StreamReaderType.GetField("bytePos", BindingFlags.NonPublic | BindingFlags.Instance);
+            StreamReaderCharLenField = StreamReaderType.GetField("charLen", BindingFlags.NonPublic | BindingFlags.Instance) ?? StreamReaderType.GetField("_charLen", BindingFlags.NonPublic | BindingFlags.Instance);
+            StreamReaderCharPosField = StreamReaderType.GetField("charPos", BindingFlags.NonPublic | BindingFlags.Instance) ?? StreamReaderType.GetField("_charPos", BindingFlags.NonPublic | BindingFlags.Instance);
+            StreamReaderByteLenField = StreamReaderType.GetField("byteLen", BindingFlags.NonPublic | BindingFlags.Instance) ?? StreamReaderType.GetField("_byteLen", BindingFlags.NonPublic | BindingFlags.Instance);
+            StreamReaderBytePosField = StreamReaderType.GetField("bytePos", BindingFlags.NonPublic | BindingFlags.Instance) ?? StreamReaderType.GetField("_bytePos", BindingFlags.NonPublic | BindingFlags.Instance);
 
             unserializableTypes = new List<Type>();
 
