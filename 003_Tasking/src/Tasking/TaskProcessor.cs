@@ -21,7 +21,7 @@ namespace Tasking {
 		/// <param name="taskName">the name/caption of the thread task</param>
 		/// <param name="before">task to run before executing aTask (should be planned post))</param>
 		/// <param name="after">task to run after aTask has finished</param>
-		public void SafeExecute(Task aTask, Report aReport, String taskName, Task before, Task after) {
+		public void SafeExecute(Task aTask, Report aReport = null, String taskName = null, Task before = null, Task after = null) {
 			if (before != null) {
 				try {
 					before();

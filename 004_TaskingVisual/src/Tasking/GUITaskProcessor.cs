@@ -12,7 +12,7 @@ namespace Tasking
     public static class GUITaskProcessor
     {
         public static void ExecuteTaskSafeWithProcessView(Task aTask, Report aReport, ITaskStatusProvider provider,
-                                                          string taskName, Task before, Task after,
+                                                          string taskName, Task before = null, Task after = null,
                                                           bool wait = false, bool showReport = true)
         {
             TaskProcessor processor = new TaskProcessor(); 
