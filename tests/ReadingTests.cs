@@ -17,7 +17,7 @@ namespace Tests
     /// </summary>
     public class ReadingTests
     {
-        internal static FileSerializer Read(string path, out bool done)
+        static FileSerializer Read(string path, out bool done)
         {
             // the reader loads the sample types by name before reading
             Assembly.Load("TestClasses");
