@@ -62,7 +62,7 @@ namespace Tests
         {
             ManualResetEvent started = new ManualResetEvent(false);
             TaskProcessor processor = new TaskProcessor();
-            processor.SafeExecute(() => { started.Set(); while (true) { Thread.Sleep(10); } }, null, "Endless", null, null);
+            processor.SafeExecute(() => { started.Set(); Thread.Sleep(30000); return true; }, null, "Long", null, null);
             Assert.True(started.WaitOne(10000));
 
             processor.AbortTask();
