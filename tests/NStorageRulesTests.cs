@@ -57,6 +57,14 @@ namespace Tests
 
             Assert.False(ArrayDimension.ParseParameters("3:x", ArrayType.Regular, 2, out d));
             Assert.False(ArrayDimension.ParseParameters("3:<3:2>", ArrayType.Irregular, 2, out d));
+
+            // rows of one length are written as that length alone, rows that are all null one by one
+            d = new IrregularArrayDimension(new double[][] { new double[2], new double[2], new double[2] }, typeof(double[][]));
+            Assert.True(ArrayDimension.ParseParameters(d.ToParameters(), ArrayType.Irregular, 2, out d));
+            Assert.Equal(6ul, d.CalculateTotalItemCount());
+            d = new IrregularArrayDimension(new double[2][], typeof(double[][]));
+            Assert.True(ArrayDimension.ParseParameters(d.ToParameters(), ArrayType.Irregular, 2, out d));
+            Assert.Null(((IrregularArrayDimension)d).Dimensions[0]);
         }
 
         [Fact]
@@ -76,6 +84,10 @@ namespace Tests
 
             Assert.False(Utilities.IsMemberValueLine("NUMBER=1", out vt, out parameters, out value));
             Assert.False(Utilities.IsMemberValueLine("VALUE<5=", out vt, out parameters, out value));
+
+            MemberType mt;
+            string name, type;
+            Assert.False(Utilities.IsMemberString("DATA:Int32", out mt, out name, out type));
         }
 
         [Fact]

@@ -1041,7 +1041,7 @@ namespace NStorage
 
                 int ic = line.IndexOf(':');
 
-                result = ic > sp;
+                result = (sp >= 0) && (ic > sp);
 
                 if (result)
                 {

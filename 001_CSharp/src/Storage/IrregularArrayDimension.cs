@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NStorage;
 
 namespace NStorage
@@ -132,6 +133,11 @@ namespace NStorage
                         if (result)
                         {
                             string[] tok3 = Utilities.SplitMultilevel(tok2, ARRAYDIMSEPARATOR, ARRAYDIMBEGIN, ARRAYDIMEND);
+                            if ((tok3 != null) && (tok3.Length == 1) && (dimension.Length > 1))
+                            {
+                                // one length stands for every row of the same length
+                                tok3 = Enumerable.Repeat(tok3[0], dimension.Length).ToArray();
+                            }
                             result = (tok3 != null) && (tok3.Length == dimension.Length);                            
                             if (result)
                             {
@@ -559,7 +565,7 @@ namespace NStorage
             }
 
             int isr = this.IsRegular();
-            if (isr >= 0)
+            if (isr > 0)
             {
                 return Utilities.PrimitiveToString(isr);
             }
