@@ -186,6 +186,9 @@ namespace Tasking
                     return;
                 }
 
+                // останавливаем таймер: отчёт показывается один раз
+                progressTimer.Stop();
+
                 // отображаем отчёт
                 bool wasCanceled = (statusProvider != null && statusProvider.Status != null && (statusProvider.Status.IsCanceled));
                 if (this.showReportOnFinish)
