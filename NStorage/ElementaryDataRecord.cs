@@ -1,7 +1,5 @@
-//--------------
 using System.IO;
 using System.Globalization;
-//--------------
 
 namespace NStorage
 {

@@ -1,7 +1,5 @@
 using System.Text;
-//---------------
 using System.IO;
-//---------------
 
 namespace NStorage
 {

@@ -1,10 +1,7 @@
 using System;
-//---------------
-//---------------
 
 namespace NStorage
 {
-    // 1. RECEIVED VALUES
     // Исправленные: результат - новое имя для класса
     public class RenamedClass : Renamed
     {

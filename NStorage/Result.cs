@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-//-------------------------
 using NStorage.Storers;
-//-------------------------
 
 namespace NStorage
 {

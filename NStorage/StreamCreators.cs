@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-//-----------------
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using NStorage.Storers;
 using NStorage;
-//-----------------
 
 namespace NStorage
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-//--------------
 using System.IO;
 using System.Reflection;
-//--------------
 
 namespace NStorage
 {
@@ -421,17 +419,13 @@ namespace NStorage
                 return;
             }
 
-            //------------
             System.Type et;
             Utilities.GetArrayType(target, out et, out rank, out atype);
-            //------------
             
 
             elementType = TypeDescriptor.CreateTypeDescriptor(et);
             elementType.CreateDataRecord(); // записи для его типа с готовностью для write
-            //------------------------------
             aetype = Utilities.StorageToArrayElementType(elementType.StorageType);
-            //------------------------------
             name = elementType.TypeRecord.GetFullString() + Utilities.GetArrayIndexes(rank, atype);
         }
 
@@ -695,7 +689,6 @@ namespace NStorage
 
     public class ErrorFormatTypeDescriptor : ErrorTypeDescriptor
     {
-        //*******
         public ErrorFormatTypeDescriptor(string description)
             : base(null, description)
         {

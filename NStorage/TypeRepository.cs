@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-//-------------------------
 using System.Reflection;
-//-------------------------
 using NStorage.Storers;
 using NStorage;
-//-------------------------
 
 namespace NStorage
 {
@@ -68,7 +65,6 @@ namespace NStorage
 
         protected int UpdateAssemblyTypes(Assembly a)
         {
-            //----------------------
             int res = 0;
             try
             {
@@ -141,7 +137,6 @@ namespace NStorage
             get { return global; }
         }
 
-        //*******
         public int UpdateDomainTypes()
         {
             int res = 0;
@@ -193,13 +188,11 @@ namespace NStorage
             storerTypes.Add(t, wc);
         }
 
-        //*******
         public TypeRepository()
         {
             standardTypes = new Dictionary<string, Type>();
             genericTypes = new Dictionary<string, Type>();
             storerTypes = new Dictionary<Type, StorerReg>();
-            //------------------
             usedAssemblies = new List<Assembly>();
         }
     }

@@ -1,7 +1,5 @@
 using System;
-//----------------
 using System.IO;
-//----------------
 
 namespace NStorage.Storers
 {
