@@ -334,7 +334,7 @@ namespace NStorage
 	{
 		protected string name;
 		protected MemberValueDataItem value;
-		protected abstract string GetMemeberID();
+		protected abstract string GetMemberID();
 		
 		public MemberDataItem(string aName, TypeDescriptor t, MemberValueDataItem x)
 			: base(t)
@@ -383,7 +383,7 @@ namespace NStorage
 		public override string ToString()
 		{
 			string sType = type != null ? type.ToString() : string.Empty;
-			string d = GetMemeberID() + " " + name + " " + "{" + sType + "}";
+			string d = GetMemberID() + " " + name + " " + "{" + sType + "}";
 			sType = ValueToString();
 			d += " " + "=" + " " + sType;
 			return d;
@@ -395,7 +395,7 @@ namespace NStorage
 	/// </summary>
 	public class FieldDataItem : MemberDataItem
 	{
-		protected override string GetMemeberID()
+		protected override string GetMemberID()
 		{
 			return "DATA";
 		}
@@ -418,7 +418,7 @@ namespace NStorage
 	/// </summary>
 	public class PropertyDataItem : MemberDataItem
 	{
-		protected override string GetMemeberID()
+		protected override string GetMemberID()
 		{
 			return "PROPERTY";
 		}

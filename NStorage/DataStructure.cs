@@ -9,14 +9,14 @@ namespace NStorage
     public class DataStructure
     {
         protected List<TypeDescriptor> types;
-        protected List<ReferenceTypeDescriptor> _types;
+        protected List<ReferenceTypeDescriptor> referenceTypes;
         protected List<BaseObjectDataItem> items;
         protected TypeProvider typeProvider;
 
         protected virtual void ClearStructure()
         {
             this.types = new List<TypeDescriptor>();
-            this._types = new List<ReferenceTypeDescriptor>();
+            this.referenceTypes = new List<ReferenceTypeDescriptor>();
             this.items = new List<BaseObjectDataItem>();
         }
 
@@ -52,12 +52,12 @@ namespace NStorage
 
         protected virtual ReferenceTypeDescriptor FindReferenceDescriptor(ulong id)
         {
-            if (this._types == null)
+            if (this.referenceTypes == null)
             {
                 return null;
             }
 
-            ReferenceTypeDescriptor result = this._types.Find(new Predicate<ReferenceTypeDescriptor>(delegate(ReferenceTypeDescriptor x)
+            ReferenceTypeDescriptor result = this.referenceTypes.Find(new Predicate<ReferenceTypeDescriptor>(delegate(ReferenceTypeDescriptor x)
             {
                 return (x.TypeID.ID == id);
             }));
@@ -123,9 +123,9 @@ namespace NStorage
             get { return this.types; }
         }
 
-        public List<ReferenceTypeDescriptor> _Types
+        public List<ReferenceTypeDescriptor> ReferenceTypes
         {
-            get { return this._types; }
+            get { return this.referenceTypes; }
         }
 
         public List<BaseObjectDataItem> Items
@@ -203,7 +203,7 @@ namespace NStorage
                 }
                 ulong id = typeIDs.GetNextID();
                 ReferenceTypeDescriptor tmp = new ReferenceTypeDescriptor(type, new ID64(id));
-                this._types.Add(tmp);
+                this.referenceTypes.Add(tmp);
             }
         }
 
@@ -211,9 +211,9 @@ namespace NStorage
         {
             TypeDescriptor result;
 
-            if ((useTypeReferences) && (_types != null))
+            if ((useTypeReferences) && (referenceTypes != null))
             {
-                result = this._types.Find(delegate(ReferenceTypeDescriptor x)
+                result = this.referenceTypes.Find(delegate(ReferenceTypeDescriptor x)
                 {
                     return (x.TargetType == type);
                 });
@@ -539,7 +539,7 @@ namespace NStorage
                 case Stored.Primitive:
                     {
                         MemberValueDataItem mv=null;
-                        if ((mt != (TypeDescriptor)null) && (mt.StorageType == Stored.Structured))
+                        if ((mt != null) && (mt.StorageType == Stored.Structured))
                         {                
                             BaseObjectDataItem psdi = new PrimitiveObjectDataItem(this.dataIDs.GetNextID(), node, t);
                             result=psdi;
@@ -576,7 +576,7 @@ namespace NStorage
             this.typeProvider = tp;
             Type rtype = root.GetType();
 
-            BaseObjectDataItem ditem = this.AddStructureElement(root, rtype, rtype, null, null);            
+            this.AddStructureElement(root, rtype, rtype, null, null);            
         }
 
 

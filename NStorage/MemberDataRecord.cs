@@ -26,14 +26,14 @@ namespace NStorage {
     protected BaseTypeRecord typeData;
 
     /// <summary>Returns member ID</summary>
-    protected abstract string GetMemeberID();
+    protected abstract string GetMemberID();
 
     /// <summary>Returns member name</summary>
     protected virtual string GetMemberName() { return memberName; }
 
 
     protected override void BeginWrite(StreamWriter target) {
-      target.Write(GetMemeberID() + ' ' + GetMemberName() + ':');
+      target.Write(GetMemberID() + ' ' + GetMemberName() + ':');
       typeData.Write(target);
       target.WriteLine();
       target.WriteLine('/');
@@ -55,7 +55,7 @@ namespace NStorage {
 
   /// <summary>FieldDataRecord stores data binded to field</summary>
   public class FieldDataRecord:MemberDataRecord {
-    protected override string GetMemeberID() {
+    protected override string GetMemberID() {
       return "DATA";
       }
     /// <summary>Constructor</summary>
@@ -67,7 +67,7 @@ namespace NStorage {
 
   /// <summary>PropertyDataRecord stores data binded to property</summary>
   public class PropertyDataRecord:MemberDataRecord {
-    protected override string GetMemeberID() {
+    protected override string GetMemberID() {
       return "PROPERTY";
       }
     /// <summary>Constructor</summary>

@@ -10,7 +10,7 @@ namespace NStorage
 	{
 		protected Dictionary<UInt64, ObjectDataItem> references;
 		
-		protected Instantiator instantializer;
+		protected Instantiator instantiator;
 		
 		protected bool[] usedItems;
 		
@@ -40,28 +40,28 @@ namespace NStorage
 					if (Utilities.IsEmptyLine (line)) {
 						continue;
 					}
-					string blockValue;
+					string blockConstraint;
 					string blockName;
-					if (Utilities.IsBlockConstraint(line, out blockValue, out blockName)) {	//we have read one line of type but we see block constraint.
-						if (!Utilities.IsBlockEnd(blockValue) || blockName != tdr.Name) {		//if it is not type end exit reading.
+					if (Utilities.IsBlockConstraint(line, out blockConstraint, out blockName)) {	//we have read one line of type but we see block constraint.
+						if (!Utilities.IsBlockEnd(blockConstraint) || blockName != tdr.Name) {		//if it is not type end exit reading.
 							break;
 						}
 						cres = true;
 						break;
 					}
-					String typename;
-					string tid;
+					String typeIDString;
+					string typeName;
 					ErrorTypeDescriptor di = null;
-					if (Utilities.IsTypeString(line, out typename, out tid)) {
-						ulong rtid;
+					if (Utilities.IsTypeString(line, out typeIDString, out typeName)) {
+						ulong typeID;
 						TypeDescriptor td;
-						if (ulong.TryParse(typename, out rtid)) {
-							if (GetTypeDescriptor(tid, out td)) {
-								ReferenceTypeDescriptor rtd = new ReferenceTypeDescriptor(td, new ID64(rtid));
-								_types.Add(rtd);
+						if (ulong.TryParse(typeIDString, out typeID)) {
+							if (GetTypeDescriptor(typeName, out td)) {
+								ReferenceTypeDescriptor rtd = new ReferenceTypeDescriptor(td, new ID64(typeID));
+								referenceTypes.Add(rtd);
 							} 
 						} else {
-							di = new ErrorFormatTypeDescriptor("Element is not of Number format '" + typename + "'.");
+							di = new ErrorFormatTypeDescriptor("Element is not of Number format '" + typeIDString + "'.");
 						}
 					} else {
 						di = new ErrorFormatTypeDescriptor("Line is not of Type format '" + line + "'.");
@@ -77,7 +77,7 @@ namespace NStorage
         
 		public bool Read (StreamReader reader, Instantiator i)
 		{
-			instantializer = i;
+			instantiator = i;
 
 			bool result = true;
 			ObjectsDataRecord odr = new ObjectsDataRecord ();
@@ -90,20 +90,20 @@ namespace NStorage
 					if (Utilities.IsEmptyLine (line)) {
 						continue;
 					}
-					string blockValue;
+					string blockConstraint;
 					string blockName;
-					if (Utilities.IsBlockConstraint(line, out blockValue, out blockName)) {	//we have read one line of type but we see block constraint.
-						if (!Utilities.IsBlockEnd(blockValue) || blockName != odr.Name) {		//if it is not type end exit reading.
+					if (Utilities.IsBlockConstraint(line, out blockConstraint, out blockName)) {	//we have read one line of type but we see block constraint.
+						if (!Utilities.IsBlockEnd(blockConstraint) || blockName != odr.Name) {		//if it is not type end exit reading.
 							break;
 						}
 						result = true;
 						break;
 					}
-					String objectName;
+					String objectIDString;
 					string objectType;
-					if (Utilities.IsObjectString (line, out objectName, out objectType)) {
+					if (Utilities.IsObjectString (line, out objectIDString, out objectType)) {
 						ulong objectID;
-						if (ulong.TryParse (objectName, out objectID)) {
+						if (ulong.TryParse (objectIDString, out objectID)) {
 							if (Utilities.IsValidTypeString(objectType)) {
 								result = ReadObject (reader, objectID, objectType);
 							} else {
@@ -118,12 +118,12 @@ namespace NStorage
 				}
 			}
 			if (result) {
-				result = AnalizeUnassignedItems();
+				result = AnalyzeUnassignedItems();
 			}
 			return result;
 		}
 		
-		protected virtual bool AnalizeUnassignedItems ()
+		protected virtual bool AnalyzeUnassignedItems ()
 		{
 			bool result = true;
 			return result;
@@ -321,11 +321,11 @@ namespace NStorage
 								try {
 									if(typeFound) {
 										if(ReadFieldItem (reader, fieldName, mtd, out di)) {
-											odi.Fields.Add((MemberDataItem) di);
+											odi.Fields.Add(di);
 									    } else {
 											if(di != null)
 												{
-													odi.Fields.Add((MemberDataItem) di);
+													odi.Fields.Add(di);
 												}
 											result = ReadOutFieldData(reader);
 											if(result) {
@@ -336,7 +336,7 @@ namespace NStorage
 									
 								    } else {
 								    	if(ReadOutFieldItem(reader, fieldName, mtd, out di)) {
-											odi.Fields.Add((MemberDataItem) di);
+											odi.Fields.Add(di);
 								    	} else {
 								    		result = false;
 								    		break;
@@ -345,7 +345,7 @@ namespace NStorage
 								} catch (Exception exp) {
 									result = ReadOutFieldData(reader);
 									di = new FieldDataItemError(fieldName, mtd, exp.ToString());
-									odi.Fields.Add((MemberDataItem) di);
+									odi.Fields.Add(di);
 									if(!result) {
 										break;
 									}
@@ -363,14 +363,14 @@ namespace NStorage
 					} else {
 						if(!error) {
 							FieldDataItem di = new FieldDataItemFormatError("", null, line);
-							odi.Fields.Add((MemberDataItem) di);
+							odi.Fields.Add(di);
 							result = false;
 							break;
 						} else {
 							if (firstFieldError)
 							{
-								FieldDataItem di = new FieldDataItemError("", (TypeDescriptor) null, line);
-								odi.Fields.Add((MemberDataItem) di);
+								FieldDataItem di = new FieldDataItemError("", null, line);
+								odi.Fields.Add(di);
 								firstFieldError = false;
 							}
 						}
@@ -684,12 +684,12 @@ namespace NStorage
 			x = null;
 			ArrayTypeDescriptor ad = descriptor as ArrayTypeDescriptor;
 			Array arr;
-			ArrayDimension ad2;
+			ArrayDimension dimension;
 			bool result;
 			try {
-				result = ReadArray(reader, ad, ad.ElementTypeDescriptor.TargetType, Utilities.StringToPrimitive, parameters, value, out arr, out ad2);
+				result = ReadArray(reader, ad, ad.ElementTypeDescriptor.TargetType, Utilities.StringToPrimitive, parameters, value, out arr, out dimension);
 				if (result) {
-					x = new MemberValueArray (ad, ad2, arr, false);
+					x = new MemberValueArray (ad, dimension, arr, false);
 				}
 			} catch (Exception exp) {
 				result = false;
@@ -704,12 +704,12 @@ namespace NStorage
 			x = null;
 			ArrayTypeDescriptor ad = descriptor as ArrayTypeDescriptor;
 			Array idarray;
-			ArrayDimension ad2;
+			ArrayDimension dimension;
 			bool result;
 			try {
-				result = ReadArray(reader, ad, typeof(ID64), ID64.StringConverter, parameters, value, out idarray, out ad2);
+				result = ReadArray(reader, ad, typeof(ID64), ID64.StringConverter, parameters, value, out idarray, out dimension);
 				if (result) {
-					x = new MemberValueArray (ad, ad2, idarray, true);
+					x = new MemberValueArray (ad, dimension, idarray, true);
 				}
 			} catch (Exception exp) {
 				result = false;
@@ -730,10 +730,10 @@ namespace NStorage
 				UInt64 length, pos;
 				result = Utilities.ParseStreamParameters(parameters, out length, out pos);
 				if(result) {
-					Object result2;
-					result = instantializer.Instantiate(sd, out result2);
+					Object instance;
+					result = instantiator.Instantiate(sd, out instance);
 					if(result) {
-						data = result2 as Stream;
+						data = instance as Stream;
 						result = data != null;
 						if(result) {
 						    result = ReadStreamData(reader, length, pos, ref data);
@@ -857,7 +857,7 @@ namespace NStorage
 						hasStorer = (storerDescriptor != null);
 						if (hasStorer) {
 							object storerObject;
-							hasStorer = instantializer.Instantiate (storerDescriptor, out storerObject);
+							hasStorer = instantiator.Instantiate (storerDescriptor, out storerObject);
 							if (hasStorer) {
 								storer = storerObject as Storers.Storer;
 								hasStorer = (storerObject != null);
@@ -866,7 +866,7 @@ namespace NStorage
 					}
 				}
 				object source;
-				if (instantializer.Instantiate (descriptor, out source)) {
+				if (instantiator.Instantiate (descriptor, out source)) {
 					odi.Source = source;
 					if (hasStorer) {
 						odi.Storer = storer;

@@ -29,7 +29,7 @@ namespace NStorage
             }
         }
 
-        public static void RoutResult(Result child, Result parent)
+        public static void RouteResult(Result child, Result parent)
         {
             if (child == null || parent == null)
             {
@@ -51,7 +51,7 @@ namespace NStorage
             set
             {
                 result = value;
-                RoutResult(this, parent);
+                RouteResult(this, parent);
             }
         }
 
@@ -76,7 +76,7 @@ namespace NStorage
             set
             {
                 parent = value;
-                RoutResult(this, parent);
+                RouteResult(this, parent);
             }
         }
 

@@ -231,7 +231,7 @@ namespace NStorage
 
 			if (options.UseTypeBlock)
 			{
-				TypesDataRecord ts = new TypesDataRecord(writeStructure._Types);
+				TypesDataRecord ts = new TypesDataRecord(writeStructure.ReferenceTypes);
 				ts.Write(w);
 			}
 
@@ -301,7 +301,7 @@ namespace NStorage
 	{
 		protected TypeGetter standardGetter;
 		protected TypeGetter genericGetter;
-		protected StorerGetter StorerGetter;
+		protected StorerGetter storerGetter;
 
 		public TypeGetter Standard
 		{
@@ -315,14 +315,14 @@ namespace NStorage
 
 		public StorerGetter Storer
 		{
-			get { return StorerGetter; }
+			get { return storerGetter; }
 		}
 
 		public TypeProvider(TypeGetter standard, TypeGetter generic, StorerGetter storer)
 		{
 			standardGetter = standard;
 			genericGetter = generic;
-			StorerGetter = storer;
+			storerGetter = storer;
 		}
 	}
 }

@@ -58,9 +58,9 @@ namespace NStorage
             return isGeneric;
         }
 
-        private static int TypeMore(Type t1, Type T2)
+        private static int CompareTypeNames(Type t1, Type t2)
         {
-            return string.Compare(t1.Name, T2.Name);
+            return string.Compare(t1.Name, t2.Name);
         }
 
         protected int UpdateAssemblyTypes(Assembly a)
@@ -71,7 +71,7 @@ namespace NStorage
                 Type[] ts = a.GetTypes();
                 if (ts != null)
                 {
-                    Array.Sort<Type>(ts, TypeMore);
+                    Array.Sort<Type>(ts, CompareTypeNames);
                     int size = ts.Length;
                     for (int i = 0; i < size; i++)
                     {

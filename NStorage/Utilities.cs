@@ -159,9 +159,9 @@ namespace NStorage
             return count;
         }
 
-        public static bool IsBackingField(MemberInfo info, out string PropertyName)
+        public static bool IsBackingField(MemberInfo info, out string propertyName)
         {
-            PropertyName = null;
+            propertyName = null;
 
             var field = info as FieldInfo;
 
@@ -174,7 +174,7 @@ namespace NStorage
 
                 if (l == 0 && r > 0)
                 {
-                    PropertyName = finame.Substring(l + 1, r - l - 1);
+                    propertyName = finame.Substring(l + 1, r - l - 1);
                     return true;
                 }
             }

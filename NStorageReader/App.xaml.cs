@@ -12,10 +12,9 @@ namespace NStorageReader
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            Assembly a = Assembly.Load("TestClasses");
+            Assembly.Load("TestClasses");
 
-            Window tmpWind = new ReaderWindow();
-            this.MainWindow = tmpWind;
+            this.MainWindow = new ReaderWindow();
             
             MainWindow.Show();
         }

@@ -26,15 +26,15 @@ namespace NStorageReader
             OpenFileDialog dlg = new OpenFileDialog();
 
             dlg.Filter = "Text Files|*.txt|All Files|*.*";
-            string AssemLoc = Assembly.GetExecutingAssembly().Location;
-            AssemLoc = System.IO.Path.GetDirectoryName(AssemLoc);
-            string TestDataPath = System.IO.Path.Combine(AssemLoc, "TestData");
-            dlg.InitialDirectory = TestDataPath;
+            string assemblyLocation = Assembly.GetExecutingAssembly().Location;
+            assemblyLocation = System.IO.Path.GetDirectoryName(assemblyLocation);
+            string testDataPath = System.IO.Path.Combine(assemblyLocation, "TestData");
+            dlg.InitialDirectory = testDataPath;
 
             // show and process
             bool? bok = dlg.ShowDialog();
 
-            if (bok == true && bok != null)
+            if (bok == true)
             {
                 try
                 {

@@ -253,9 +253,9 @@ namespace TestClasses
             this.interfaceData2 = i2;
         }
 
-        public Implementation1 UnterfaceData1 { get {
+        public Implementation1 InterfaceData1 { get {
             return interfaceData1 as Implementation1; } }
-        public Implementation2 UnterfaceData2 { get {
+        public Implementation2 InterfaceData2 { get {
             return interfaceData2 as Implementation2; } }
     }
 }
