@@ -637,7 +637,7 @@ namespace NStorage
                     }
                     for (int i = nindex; i < target.Count; i++)
                     {
-                        target[i] = "<" + target[i] + ">";                        
+                        target[i] = ARRAYDIMBEGIN + target[i] + ARRAYDIMEND;                        
                     }
                 }
 
