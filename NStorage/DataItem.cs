@@ -540,7 +540,7 @@ namespace NStorage
 		protected List<MemberDataItem> fields;
 		protected bool restored;
 		protected Storers.Storer storer;
-		protected TypeDescriptor sType;
+		protected TypeDescriptor storerType;
 
 		public ObjectDataItem(UInt64 id, object x, TypeDescriptor t)
 			: base(id, x, t)
@@ -596,8 +596,8 @@ namespace NStorage
 
 		public TypeDescriptor StorerType
 		{
-			get { return sType; }
-			set { sType = value; }
+			get { return storerType; }
+			set { storerType = value; }
 		}
 
 		public bool IsWrapped
