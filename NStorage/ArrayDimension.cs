@@ -614,14 +614,14 @@ namespace NStorage
         {
             if (rank > 1)
             {
-                string bracket = string.Empty;
+                string separator = string.Empty;
 
                 if (!string.IsNullOrEmpty(target[index]))
                 {
-                    bracket = bracket + NStorage.ArrayDimension.ARRAYDIMSEPARATOR.ToString();
+                    separator = separator + NStorage.ArrayDimension.ARRAYDIMSEPARATOR.ToString();
                 }
 
-                target[index] = target[index] + bracket + NStorage.ArrayDimension.ARRAYDIMBEGIN + this.InternalToParameters() + NStorage.ArrayDimension.ARRAYDIMEND;
+                target[index] = target[index] + separator + NStorage.ArrayDimension.ARRAYDIMBEGIN + this.InternalToParameters() + NStorage.ArrayDimension.ARRAYDIMEND;
                                 
                 if ((rank > 2) && (this.dimensions != null))
                 {

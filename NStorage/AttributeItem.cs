@@ -41,9 +41,9 @@ namespace NStorage
                     for (int i = 0; i < count; i++)
                     {
                         object o = props[i].GetValue(this.attributes, null);
-                        string tname = props[i].Name;
+                        string name = props[i].Name;
                         string value = Utilities.PrimitiveToString(o);
-                        result.Add(new SimplePropertyDataRecord(tname, value));
+                        result.Add(new SimplePropertyDataRecord(name, value));
                     }
                 }
             }

@@ -533,7 +533,7 @@ namespace NStorage
 	}
 
 	/// <summary>
-	/// Class to repreasent an object object as data
+	/// Class to represent an object object as data
 	/// </summary>
 	public class ObjectDataItem : BaseObjectDataItem
 	{

@@ -308,7 +308,7 @@ namespace NStorage
                 }
             }
 
-            // if data has a parent member attach a refence to it
+            // if data has a parent member attach a reference to it
             if (root != null)
             {
                 MemberValueReference mvr = new MemberValueReference(t, item);
@@ -340,10 +340,10 @@ namespace NStorage
 
                         ObjectDataItem item = null;
 
-                        bool  exist= AddReference(node, t, info,root, out item);
+                        bool  added= AddReference(node, t, info,root, out item);
                         result = item;
 
-                        if (exist && node!=null)
+                        if (added && node!=null)
                         {                        
                            
                             // process all fields
@@ -352,15 +352,15 @@ namespace NStorage
                             #region ObjectStorer
                                 Type nodetype = t.TargetType;
                                 Object nnode = node;
-                                System.Type nsttype;
-                                NStorage.Storers.Storer ob;
+                                System.Type storerType;
+                                NStorage.Storers.Storer storer;
 
                                 if ((typeProvider != null) && (typeProvider.Storer!=null) && 
-                                (typeProvider.Storer(nodetype,out nsttype)))
+                                (typeProvider.Storer(nodetype,out storerType)))
                                 {
-                                    ob = Activator.CreateInstance(nsttype, new object[] { node }) as NStorage.Storers.Storer;
-                                    nnode = ob;
-                                    nodetype = nsttype;
+                                    storer = Activator.CreateInstance(storerType, new object[] { node }) as NStorage.Storers.Storer;
+                                    nnode = storer;
+                                    nodetype = storerType;
                                 }
 
                             #endregion ObjectStorer

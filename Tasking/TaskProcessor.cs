@@ -82,9 +82,9 @@ namespace Tasking {
 					result += Environment.NewLine + Tasking.Resources.TaskWasAborted;
 				}
 				if (this.threadTask.Report != null) {
-					Object rTask = this.threadTask.Report();
-					if (rTask != null) {
-						String report = rTask.ToString();
+					Object reportValue = this.threadTask.Report();
+					if (reportValue != null) {
+						String report = reportValue.ToString();
 						if ((report != null) && (report.Length > 0)) {
 							result += Environment.NewLine + report;
 						}
@@ -108,18 +108,18 @@ namespace Tasking {
 						result += Environment.NewLine + txEx + Environment.NewLine + e2.ToString();
 					}
 				}
-				String result2;
+				String resultText;
 				if (this.threadTask.Result == true) {
-					result2 = Tasking.Resources.ResultTrue;
+					resultText = Tasking.Resources.ResultTrue;
 				} else {
-					result2 = Tasking.Resources.ResultFalse;
+					resultText = Tasking.Resources.ResultFalse;
 				}
 				TimeSpan duration = this.threadTask.FinishTime - this.threadTask.StartTime;
 				result = Resources.Task + " " + this.thread.Name + Environment.NewLine +
 									   Resources.StartTime + " " + this.threadTask.StartTime.ToString() + Environment.NewLine +
 									   Resources.EndTime + " " + this.threadTask.FinishTime.ToString() + Environment.NewLine + 
 										Resources.Duration + " " + TimeToString(duration) + Environment.NewLine +
-										result2 + result; 
+										resultText + result; 
 			}
 			return result;
 		}
