@@ -37,8 +37,7 @@ namespace NStorage
 
 		public override string ToString()
 		{
-			string sType = type != null ? "{" + type.ToString() + "}" : string.Empty;
-			return sType;
+			return type != null ? "{" + type.ToString() + "}" : string.Empty;
 		}
 	}
 
@@ -64,8 +63,7 @@ namespace NStorage
 
 		protected override DataRecord GetDataRecord()
 		{
-			MemberValueDataValue valueData = new MemberValueDataValue(value);
-			return valueData;
+			return new MemberValueDataValue(value);
 		}
 
 		#endregion
@@ -134,8 +132,7 @@ namespace NStorage
 
 		protected override DataRecord GetDataRecord()
 		{
-			MemberValueDataBinary refData = new MemberValueDataBinary(stream);
-			return refData;
+			return new MemberValueDataBinary(stream);
 		}
 
 		#endregion
@@ -151,8 +148,7 @@ namespace NStorage
 			
 			CreateDataRecord();
 
-			string sValue = (dataRecord as MemberValueDataRecord).Parameters;
-			return sValue;
+			return (dataRecord as MemberValueDataRecord).Parameters;
 		}
 	}
 
@@ -245,8 +241,7 @@ namespace NStorage
 			{
 				ArrayTypeDescriptor typeData = type as ArrayTypeDescriptor;
 				if (typeData == null) return ArrayType.Unknown;
-				ArrayType aType = typeData.ArrayType;
-				return aType;
+				return typeData.ArrayType;
 			}
 		}
 
@@ -256,8 +251,7 @@ namespace NStorage
 			{
 				ArrayTypeDescriptor typeData = type as ArrayTypeDescriptor;
 				if (typeData == null) return ElementType.Unknown;
-				ElementType eType = typeData.ElementType;
-				return eType;
+				return typeData.ElementType;
 			}
 		}
 
@@ -431,8 +425,7 @@ namespace NStorage
 		protected override DataRecord GetDataRecord()
 		{
 			value.CreateDataRecord();
-			PropertyDataRecord mData = new PropertyDataRecord(name, Type.TypeRecord, value.ItemDataRecord as MemberValueDataRecord);
-			return mData;
+			return new PropertyDataRecord(name, Type.TypeRecord, value.ItemDataRecord as MemberValueDataRecord);
 		}
 	}
 	#endregion
@@ -487,8 +480,7 @@ namespace NStorage
 		public override string ToString()
 		{
 			string sType = type != null ? type.ToString() : string.Empty;
-			string r = "OBJECT" + '~' + this.ID64 + " " + "{" + sType + "}" ;
-			return r;
+			return "OBJECT" + '~' + this.ID64 + " " + "{" + sType + "}" ;
 		}
 
 		public static BaseObjectDataItem Unassigned
@@ -694,8 +686,7 @@ namespace NStorage
 
 		protected override DataRecord GetDataRecord()
 		{
-			PrimitiveObjectDataRecord objRec = new PrimitiveObjectDataRecord(type.TypeRecord, id64, source);
-			return objRec;
+			return new PrimitiveObjectDataRecord(type.TypeRecord, id64, source);
 		}
 	}
 	#endregion
@@ -870,8 +861,7 @@ namespace NStorage
 
 		public override string ToString()
 		{
-			string s = ErrorPrefix() + ": " + base.ToString();
-			return s;
+			return ErrorPrefix() + ": " + base.ToString();
 		}
 	}
 	
@@ -966,8 +956,7 @@ namespace NStorage
 
 		public override string ToString()
 		{
-			string s = ErrorPrefix() + ": " + exception.ToString();
-			return s;
+			return ErrorPrefix() + ": " + exception.ToString();
 		}
 	} 
 	#endregion

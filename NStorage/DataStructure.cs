@@ -625,8 +625,7 @@ namespace NStorage
             get 
             {
                 if ((this.items == null) || (this.items.Count==0)) return "NULL";
-                string result = this.items[0].Type.Name;
-                return result;
+                return this.items[0].Type.Name;
             }
         }
 

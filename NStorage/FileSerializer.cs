@@ -15,8 +15,7 @@ namespace NStorage
         }
         protected override StreamWriter GetOutStream()
         {
-            StreamWriter ret = new StreamWriter(currentFileName, false, System.Text.Encoding.Unicode);
-            return ret;
+            return new StreamWriter(currentFileName, false, System.Text.Encoding.Unicode);
         }
 
         protected override StreamReader GetInStream()

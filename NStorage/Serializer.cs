@@ -184,8 +184,7 @@ namespace NStorage
 		{
 			InformationDataRecord infodata = new InformationDataRecord();
 			infoAttributes = new InformationAttributes();
-			bool b = ReadBlockAttributes(reader, infodata, infoAttributes);
-			return b;
+			return ReadBlockAttributes(reader, infodata, infoAttributes);
 		}
 
 		protected virtual bool GetType(string name, out Type type)
@@ -245,8 +244,7 @@ namespace NStorage
 		#region Deserialize doing
 		protected virtual bool DoDeserialize(StreamReader r)
 		{	
-			bool rl = ReadObjectBlock(r);
-			return rl;
+			return ReadObjectBlock(r);
 		}
 
 		protected virtual bool ReadObjectBlock(StreamReader reader)

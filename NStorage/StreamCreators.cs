@@ -12,8 +12,7 @@ namespace NStorage
         {
             string name = Path.GetTempFileName();
             FileMode mode = FileMode.OpenOrCreate;
-            FileStream fs = new FileStream(name, mode);
-            return fs;
+            return new FileStream(name, mode);
         }
 
         private static object CreateMemoryMappedFile()
@@ -23,8 +22,7 @@ namespace NStorage
             FileMode mode = FileMode.OpenOrCreate;
             long capacity = 1024*1024; // Large capacity: because memory mapped files are not stretched automatically...
 
-            MemoryMappedFile mmf = MemoryMappedFile.CreateFromFile(name, mode, shortname, capacity);
-            return mmf;
+            return MemoryMappedFile.CreateFromFile(name, mode, shortname, capacity);
         }
 
         public static List<Creator> GetCreators()

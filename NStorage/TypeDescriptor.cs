@@ -208,8 +208,7 @@ namespace NStorage
         {
             List<string> params_strs = GetParameterStrings();
 
-            TypeDataRecord ret = new TypeDataRecord(name, params_strs);
-            return ret;
+            return new TypeDataRecord(name, params_strs);
         }
 
         public override void CreateDataRecord()
@@ -336,8 +335,7 @@ namespace NStorage
 
         protected override BaseTypeRecord GetDataRecord()
         {
-            TypeDataRecord ret = new TypeDataRecord(name, null);
-            return ret;
+            return new TypeDataRecord(name, null);
         }
     }
 

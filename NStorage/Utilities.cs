@@ -773,8 +773,7 @@ namespace NStorage
 
         public static Enum StringToEnum(string value, Type t)
         {
-            var e = (Enum)Enum.Parse(t, value);
-            return e;
+            return (Enum)Enum.Parse(t, value);
         }
 
         public static object StringToPrimitive(string value, Type t)

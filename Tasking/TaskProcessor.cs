@@ -91,21 +91,18 @@ namespace Tasking {
 					}
 				}
 				if (this.exception != null) {
-					String txEx = Tasking.Resources.ExceptionRaised;
-					result += Environment.NewLine + txEx + Environment.NewLine + this.exception.ToString();
+					result += Environment.NewLine + Tasking.Resources.ExceptionRaised + Environment.NewLine + this.exception.ToString();
 				}
 				if (this.threadTask is SafeThreadedTask) { // test if it is possible and get exception
 					Exception e1 = (this.threadTask as SafeThreadedTask).Exception;
 					if (e1 != null) {
-						String txEx = Tasking.Resources.ExceptionRaised;
-						result += Environment.NewLine + txEx + Environment.NewLine + e1.ToString();
+						result += Environment.NewLine + Tasking.Resources.ExceptionRaised + Environment.NewLine + e1.ToString();
 					}
 				}
 				if (this.afterTask is SafeThreadedTask) { // test if it is possible and get exception
 					Exception e2 = (this.afterTask as SafeThreadedTask).Exception;
 					if (e2 != null) {
-						String txEx = Tasking.Resources.ExceptionRaised;
-						result += Environment.NewLine + txEx + Environment.NewLine + e2.ToString();
+						result += Environment.NewLine + Tasking.Resources.ExceptionRaised + Environment.NewLine + e2.ToString();
 					}
 				}
 				String resultText;

@@ -109,8 +109,7 @@ namespace Tasking {
 			this.startTime = DateTime.Now;
 			if (this.Task != null) {
 					try {
-						bool r = this.Task();
-						this.result = r;
+						this.result = this.Task();
 						
 					} catch (ThreadAbortException) {
 						// task interrupted and terminated,

@@ -12,8 +12,7 @@ namespace TestClasses
     {
         public static FormatAttributes CreateVersionAttributes()
         {
-            FormatAttributes attr = new FormatAttributes("TEST", "1.0");
-            return attr;
+            return new FormatAttributes("TEST", "1.0");
         }
         public static Primitives CreatePrimitive()
         {
@@ -25,8 +24,7 @@ namespace TestClasses
             Primitive pc = new Primitive(5, 5.55);
             object[,] ro1 = new object[,] {{1, Enumerated.Two, "tree"}, {new Primitives(2, 2.1, Enumerated.Three), 2.2, null}};
             object[][] io1 = new object[][]{new object[] { 1, Enumerated.Two, "tree" }, null, new object[] { new Primitives(2, 2.1, Enumerated.Three ) , 2.2, null}, new object[0]};
-            ObjectTypes o = new ObjectTypes(1, Enumerated.Two, "str3", new DateTime(2010, 4, 4), pc , ro1, io1);
-            return o;
+            return new ObjectTypes(1, Enumerated.Two, "str3", new DateTime(2010, 4, 4), pc , ro1, io1);
         }
         public static Structured CreateStructured()
         {
@@ -43,29 +41,25 @@ namespace TestClasses
             Primitive pc1 = new Primitive(2, 1.1);
             Primitives pt1 = new Primitives(3, 2.2, Enumerated.One);
 
-            Structured b = new Structured(ps, pd, st, pc, pt, ps1, pd1, pc1, pt1);
-            return b;
+            return new Structured(ps, pd, st, pc, pt, ps1, pd1, pc1, pt1);
         }
         public static PrimitiveNullables CreatePrimitiveNullables()
         {
-            PrimitiveNullables p = new PrimitiveNullables(1.1, new DateTime(2012, 02, 02), Enumerated.Three);
-            return p;
+            return new PrimitiveNullables(1.1, new DateTime(2012, 02, 02), Enumerated.Three);
         }
         public static ArrayNullables CreateArrayNullables()
         {
             double?[,] ndm = new double?[,] {{1.1, null, 1.3 }, {2.1 , 2.2 , null}};
             DateTime?[,] ddm = new DateTime?[,] {{new DateTime(2012, 1, 1), null, new DateTime(2012, 1, 3) }, {new DateTime(2012, 2, 1), new DateTime(2012, 2, 2), null}};
             Enumerated?[][] iem = new Enumerated?[][] {new Enumerated?[]{Enumerated.One, null, Enumerated.Three}, null, new Enumerated?[]{Enumerated.One, Enumerated.Two}};
-            ArrayNullables A = new ArrayNullables(ndm, ddm, iem);
-            return A;
+            return new ArrayNullables(ndm, ddm, iem);
         }
 
         public static InterfaceContainer CreateInterfaces()
         {
             Implementation1 Impl1 = new Implementation1(1, 2.0, "str3");
             Implementation2 Impl2 = new Implementation2(4, "str5");
-            InterfaceContainer I = new InterfaceContainer(Impl1, Impl2);
-            return I;
+            return new InterfaceContainer(Impl1, Impl2);
         }
 
         public static double[][][] CreateIrregular3DPrimitive()
@@ -128,8 +122,7 @@ namespace TestClasses
             FileStream fs = File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.Read);
             fs.Position = 123;
 
-            StreamContainer sc = new StreamContainer(fs);
-            return sc;
+            return new StreamContainer(fs);
         }
 
         public static MMFContainer CreateMMFContainer()
@@ -144,8 +137,7 @@ namespace TestClasses
                 mmfStream.WriteByte(b);
             }
 
-            MMFContainer mmfc = new MMFContainer(file);
-            return mmfc;
+            return new MMFContainer(file);
         }
 
         public static Nested.NestedClass CreateNestedClass(int enumord)
@@ -176,8 +168,7 @@ namespace TestClasses
         {
             NestedGenerics<T>.NestedGenericClass nc = CreateNestedGenericClass<T>();
 
-            NestedGenerics<T> nt = new NestedGenerics<T>(value, 2.2, NestedGenerics<T>.NestedGenericEnum.ngeFour, nc);
-            return nt;
+            return new NestedGenerics<T>(value, 2.2, NestedGenerics<T>.NestedGenericEnum.ngeFour, nc);
         }
 
     }
