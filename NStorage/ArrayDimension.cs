@@ -37,8 +37,7 @@ namespace NStorage
         public bool IncreaseIndex(ref int[] indexes)
         {
             bool changed;            
-            bool result = this.IncreaseIndex(ref indexes, out changed);
-            return result;
+            return this.IncreaseIndex(ref indexes, out changed);
         }
 
         public abstract bool IncreaseIndex(ref int[] indexes, out bool changed);
@@ -759,8 +758,7 @@ namespace NStorage
         
         public override bool IncreaseIndex(ref int[] indexes, out bool changed)
         {
-            bool result = this.IncreaseIndex(0, ref indexes, out changed);
-            return result;
+            return this.IncreaseIndex(0, ref indexes, out changed);
         }
 
         protected bool GetItem(Array source, int index, int[] indexes, out Object item)
@@ -795,8 +793,7 @@ namespace NStorage
 
         public override bool GetItem(Array source, int[] indexes, out object item)
         {
-            bool result=this.GetItem(source, 0, indexes, out item);
-            return result;
+            return this.GetItem(source, 0, indexes, out item);
         }
 
         public bool SetItem(Array target, int index, int[] indexes, Object item)
@@ -829,8 +826,7 @@ namespace NStorage
                 
         public override bool SetItem(Array target, int[] indexes, Object item)
         {
-            bool result = this.SetItem(target, 0, indexes, item);
-            return result;
+            return this.SetItem(target, 0, indexes, item);
         }
 
 

@@ -75,8 +75,7 @@ namespace NStorage
 
 		public override string ToString()
 		{
-			string sValue = value != null ? value.ToString() : "NULL";
-			return sValue;
+			return value != null ? value.ToString() : "NULL";
 		}
 	}
 
@@ -99,8 +98,7 @@ namespace NStorage
 			{
 				id = new ID64(reference.ID64);
 			}
-			MemberValueDataReference refData = new MemberValueDataReference(id);
-			return refData;
+			return new MemberValueDataReference(id);
 		}
 
 		#endregion
@@ -113,8 +111,7 @@ namespace NStorage
 
 		public override string ToString()
 		{
-			string sValue = reference != null ? reference.ToString() : "NULL";
-			return sValue;
+			return reference != null ? reference.ToString() : "NULL";
 		}
 	}
 
@@ -402,8 +399,7 @@ namespace NStorage
 		protected override DataRecord GetDataRecord()
 		{
 			value.CreateDataRecord();
-			FieldDataRecord mData = new FieldDataRecord(name, Type.TypeRecord, value.ItemDataRecord as MemberValueDataRecord);
-			return mData;
+			return new FieldDataRecord(name, Type.TypeRecord, value.ItemDataRecord as MemberValueDataRecord);
 		}
 	}
 
@@ -659,8 +655,7 @@ namespace NStorage
 
 		protected override DataRecord GetDataRecord()
 		{
-			StringDataRecord objRec = new StringDataRecord(type.TypeRecord, id64, source as string);
-			return objRec;
+			return new StringDataRecord(type.TypeRecord, id64, source as string);
 		}
 
 		public string SourceString
@@ -931,8 +926,7 @@ namespace NStorage
 
         public override string ToString()
         {
-            string s = ErrorPrefix() + ": " + source.ToString();
-            return s;
+            return ErrorPrefix() + ": " + source.ToString();
         }
     }
 

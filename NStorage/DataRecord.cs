@@ -89,9 +89,7 @@ namespace NStorage
         /// <returns>Найден ли нужный блок</returns>
         public bool Find(StreamReader reader)
         {
-            bool sres = Utilities.FindBlock(reader, Name);
-
-            return sres;
+            return Utilities.FindBlock(reader, Name);
         }
 
         public string Name

@@ -91,8 +91,7 @@ namespace NStorage
 
         protected virtual TypeDescriptor CreateTypeDescriptor(System.Type type)
         {
-            TypeDescriptor result = TypeDescriptor.CreateTypeDescriptor(type);
-            return result;
+            return TypeDescriptor.CreateTypeDescriptor(type);
         }
 
         protected TypeDescriptor GetTypeDescriptor(System.Type type)

@@ -125,8 +125,7 @@ namespace NStorage
 		
 		protected virtual bool AnalyzeUnassignedItems ()
 		{
-			bool result = true;
-			return result;
+			return true;
 		}
 
 		protected bool GetTypeDescriptor (string type, out TypeDescriptor descriptor)

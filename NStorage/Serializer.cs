@@ -176,8 +176,7 @@ namespace NStorage
 		protected virtual bool ReadFormat(StreamReader reader)
 		{
 			FormatDataRecord formdata = new FormatDataRecord();
-			bool b = ReadBlockAttributes(reader, formdata, formatAttributes);
-			return b;
+			return ReadBlockAttributes(reader, formdata, formatAttributes);
 		}
 
 		protected virtual bool ReadInformation(StreamReader reader)
@@ -190,15 +189,13 @@ namespace NStorage
 		protected virtual bool GetType(string name, out Type type)
 		{
 			type = TypeRepository.Global.FindType(name);
-			bool found = type != null;
-			return found;
+			return type != null;
 		}
 
 		protected virtual bool GetGeneric(string name, out Type type)
 		{
 			type = TypeRepository.Global.FindGenericType(name);
-			bool found = type != null;
-			return found;
+			return type != null;
 		}
 
 		protected virtual bool GetStorer(Type target, out Type storer)
@@ -249,8 +246,7 @@ namespace NStorage
 
 		protected virtual bool ReadObjectBlock(StreamReader reader)
 		{
-			bool done = readStructure.Read(reader, Instantiator.Global);
-			return done;
+			return readStructure.Read(reader, Instantiator.Global);
 		}
 
 		protected virtual bool ReconstructData()

@@ -487,9 +487,7 @@ namespace NStorage
         protected override BaseTypeRecord GetDataRecord()
         {
             elementType.CreateDataRecord(); // Готовим запись для типа
-            TypeDataRecord ret = new TypeDataRecord(name, null);
-
-            return ret;
+            return new TypeDataRecord(name, null);
         }
     }
 

@@ -194,23 +194,17 @@ namespace NStorage
 
         public static bool TypeNotStored(Type type)
         {
-            var result = type.IsSubclassOf(typeof(Delegate));
-
-            return result;
+            return type.IsSubclassOf(typeof(Delegate));
         }
 
         public static bool TypeNotSupported(Type type)
         {
-            var result = type.IsPointer || type == typeof(IntPtr) || type == typeof(UIntPtr) || unserializableTypes.Contains(type);
-
-            return result;
+            return type.IsPointer || type == typeof(IntPtr) || type == typeof(UIntPtr) || unserializableTypes.Contains(type);
         }
 
         public static bool TypeIsStored(Type type)
         {
-            var result = (!TypeNotStored(type)) && (!TypeNotSupported(type));
-
-            return result;
+            return (!TypeNotStored(type)) && (!TypeNotSupported(type));
         }
 
         public static int SelectStoredFields(List<MemberInfo> members, out List<FieldInfo> fields)
@@ -663,20 +657,17 @@ namespace NStorage
 
         public static bool IsArray(Type type)
         {
-            var result = type.IsArray || type == typeof(Array);
-            return result;
+            return type.IsArray || type == typeof(Array);
         }
 
         public static bool IsStream(Type type)
         {
-            var result = typeof(Stream).IsAssignableFrom(type);
-            return result;
+            return typeof(Stream).IsAssignableFrom(type);
         }
 
         public static bool IsStruct(Type type)
         {
-            var result = type.IsValueType && !type.IsEnum && !type.IsPrimitive;
-            return result;
+            return type.IsValueType && !type.IsEnum && !type.IsPrimitive;
         }
 
         public static bool IsStructured(Type type)
@@ -784,8 +775,7 @@ namespace NStorage
                 return Utilities.StringToEnum(value, t);
             else if (t.GetInterface(typeof(IConvertible).Name) != null)
             {
-                var v = Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
-                return v;
+                return Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -818,9 +808,7 @@ namespace NStorage
 
         public static bool IsEmptyLine(string line)
         {
-            bool result = string.IsNullOrWhiteSpace(line);
-
-            return result;
+            return string.IsNullOrWhiteSpace(line);
         }
 
         public static bool IsBlockConstraint(string line, out string constraint, out string name)
@@ -859,16 +847,12 @@ namespace NStorage
 
         public static bool IsBlockBegin(string constraint)
         {
-            bool result = constraint == "BLOCK";
-
-            return result;
+            return constraint == "BLOCK";
         }
 
         public static bool IsBlockEnd(string constraint)
         {
-            bool result = constraint == "BLOCKEND";
-
-            return result;
+            return constraint == "BLOCKEND";
         }
 
         public static bool IsValueString(string line, out string name, out string value)
@@ -938,16 +922,12 @@ namespace NStorage
 
         public static bool IsObjectString(string line, out string id, out string type)
         {
-            bool result = IsNumberedString(line, "OBJECT", ':', out id, out type);
-
-            return result;
+            return IsNumberedString(line, "OBJECT", ':', out id, out type);
         }
 
         public static bool IsTypeString(string line, out string id, out string type)
         {
-            bool result = IsNumberedString(line, "TYPE", '=', out id, out type);
-
-            return result;
+            return IsNumberedString(line, "TYPE", '=', out id, out type);
         }
 
         public static bool IsTypeReference(string line, out string id)
@@ -973,37 +953,27 @@ namespace NStorage
 
         public static bool IsValidTypeString(string type)
         {
-            bool result = true;
-
-            return result;
+            return true;
         }
 
         public static bool IsObjectBegin(string line)
         {
-            bool result = !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '{';
-
-            return result;
+            return !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '{';
         }
 
         public static bool IsObjectEnd(string line)
         {
-            bool result = !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '}';
-
-            return result;
+            return !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '}';
         }
 
         public static bool IsMemberBegin(string line)
         {
-            bool result = !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '/';
-
-            return result;
+            return !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '/';
         }
 
         public static bool IsMemberEnd(string line)
         {
-            bool result = !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '\\';
-
-            return result;
+            return !string.IsNullOrEmpty(line) && line.Length == 1 && line[0] == '\\';
         }
 
         public static bool IsDataMemberType(string x, out MemberType mtype)
@@ -1224,30 +1194,22 @@ namespace NStorage
 
         private static int GetStreamReaderCharLen(StreamReader reader)
         {
-            var lvalue = (int)StreamReaderCharLenField.GetValue(reader);
-
-            return lvalue;
+            return (int)StreamReaderCharLenField.GetValue(reader);
         }
 
         private static int GetStreamReaderCharPos(StreamReader reader)
         {
-            var lvalue = (int)StreamReaderCharPosField.GetValue(reader);
-
-            return lvalue;
+            return (int)StreamReaderCharPosField.GetValue(reader);
         }
 
         private static int GetStreamReaderByteLen(StreamReader reader)
         {
-            var lvalue = (int)StreamReaderByteLenField.GetValue(reader);
-
-            return lvalue;
+            return (int)StreamReaderByteLenField.GetValue(reader);
         }
 
         private static int GetStreamReaderBytePos(StreamReader reader)
         {
-            var lvalue = (int)StreamReaderBytePosField.GetValue(reader);
-
-            return lvalue;
+            return (int)StreamReaderBytePosField.GetValue(reader);
         }
 
         private static long GetBaseStreamActualPosition(StreamReader reader)

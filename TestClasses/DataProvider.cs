@@ -16,8 +16,7 @@ namespace TestClasses
         }
         public static Primitives CreatePrimitive()
         {
-            Primitives pt = new Primitives(1, 2.2, Enumerated.Three);
-            return pt;
+            return new Primitives(1, 2.2, Enumerated.Three);
         }
         public static ObjectTypes CreateObject()
         {
@@ -111,9 +110,7 @@ namespace TestClasses
             Simple r = new Simple(111, "222", 3.33);
             SimpleDescendant sd = new SimpleDescendant(11, "simple", 1.1, Enumerated.Two);
             // one reference to SimpleDescendant and two references to another simple class
-            General G = new General(1, sd, 2, "str value", 9.87654321, 3, dt, "this is one line", GeneralEnum.geOneValue, fs, emptyStream, reg2D, irr3D, dt2D, str2D, irrStr, irregularE, intList, strList, dict, r);
-
-            return G;
+            return new General(1, sd, 2, "str value", 9.87654321, 3, dt, "this is one line", GeneralEnum.geOneValue, fs, emptyStream, reg2D, irr3D, dt2D, str2D, irrStr, irregularE, intList, strList, dict, r);
         }
 
         public static StreamContainer CreateStreamContainer()
@@ -153,8 +150,7 @@ namespace TestClasses
             Nested.NestedEnum[] ea = new Nested.NestedEnum[] {Nested.NestedEnum.neFive, Nested.NestedEnum.neFour };
             Nested.NestedClass[] nca = new Nested.NestedClass[] { CreateNestedClass(2), CreateNestedClass(1) };
 
-            Nested nt = new Nested(2.2, Nested.NestedEnum.neTwo, nc, ea, nca);
-            return nt;
+            return new Nested(2.2, Nested.NestedEnum.neTwo, nc, ea, nca);
         }
 
         public static NestedGenerics<T>.NestedGenericClass CreateNestedGenericClass<T>()
