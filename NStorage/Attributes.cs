@@ -47,7 +47,7 @@ namespace NStorage
     /// <summary>Informações importantes do documento</summary>
     public class InformationAttributes : Attributes
     {
-        /// <summary>Object Raziz</summary>
+        /// <summary>Object Raiz</summary>
         public String Root { get; set; }
         /// <summary>Número de Tipos</summary>
         public UInt64 Types { get; set; }

@@ -178,14 +178,14 @@ namespace NStorage
             return ret;
         }
 
-        public void SetStorer(StorerReg wc)
+        public void SetStorer(StorerReg storer)
         {
-            Type t = wc.StoredClass;
+            Type t = storer.StoredClass;
             if (storerTypes.ContainsKey(t))
             {
                 storerTypes.Remove(t);
             }
-            storerTypes.Add(t, wc);
+            storerTypes.Add(t, storer);
         }
 
         public TypeRepository()
