@@ -27,12 +27,10 @@ namespace NStorage
                 return null;
             }
 
-            TypeDescriptor result = this.types.Find(new Predicate<TypeDescriptor>(delegate(TypeDescriptor x)
+            return this.types.Find(new Predicate<TypeDescriptor>(delegate(TypeDescriptor x)
             {
                 return (x.TargetType == type);
             }));
-
-            return result;
         }
 
         protected virtual TypeDescriptor FindTypeDescriptor(string type)
@@ -42,12 +40,10 @@ namespace NStorage
                 return null;
             }
 
-            TypeDescriptor result = this.types.Find(new Predicate<TypeDescriptor>(delegate(TypeDescriptor x)
+            return this.types.Find(new Predicate<TypeDescriptor>(delegate(TypeDescriptor x)
             {
                 return (x.FullName == type);
             }));
-
-            return result;
         }
 
         protected virtual ReferenceTypeDescriptor FindReferenceDescriptor(ulong id)
@@ -57,12 +53,10 @@ namespace NStorage
                 return null;
             }
 
-            ReferenceTypeDescriptor result = this.referenceTypes.Find(new Predicate<ReferenceTypeDescriptor>(delegate(ReferenceTypeDescriptor x)
+            return this.referenceTypes.Find(new Predicate<ReferenceTypeDescriptor>(delegate(ReferenceTypeDescriptor x)
             {
                 return (x.TypeID.ID == id);
             }));
-
-            return result;
         }
 
         protected virtual void AddTypeDescriptor(TypeDescriptor type)

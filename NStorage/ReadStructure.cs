@@ -1170,9 +1170,8 @@ namespace NStorage
 
 		protected virtual bool AssignPrimitiveField (object target, MemberValueValue memberValue, FieldInfo field)
 		{
-			bool result = true;
 			field.SetValue (target, memberValue.MemberValue);
-			return result;
+			return true;
 		}
 
 		protected virtual void DisposeFieldValue (object target, FieldInfo field)
@@ -1193,30 +1192,26 @@ namespace NStorage
 
 		protected virtual bool AssignStringField (object target, StringDataItem sref, FieldInfo field)
 		{
-			bool result = true;
 			field.SetValue (target, sref.SourceString);
-			return result;
+			return true;
 		}
 
 		protected virtual bool AssignReferenceField (object target, BaseObjectDataItem reference, FieldInfo field)
 		{
-			bool result = true;
 			field.SetValue (target, reference.Source);
-			return result;
+			return true;
 		}
 
 		protected virtual bool AssignArrayField (object target, MemberValueArray memberArray, FieldInfo field)
 		{
-			bool result = true;
 			field.SetValue (target, memberArray.SourceArray);
-			return result;
+			return true;
 		}
 
 		protected virtual bool AssignStreamField (object target, MemberValueStream memberStream, FieldInfo field)
 		{
-			bool result = true;
 			field.SetValue (target, memberStream.MemberStream);
-			return result;
+			return true;
 		}
 
 		public object RootObject {

@@ -27,13 +27,11 @@ namespace NStorage
 
         public static List<Creator> GetCreators()
         {
-            List<Creator> ret = new List<Creator>() 
+            return new List<Creator>() 
             {
                 new Creator(typeof(FileStream), CreateFileStream),
                 new Creator(typeof(MemoryMappedFile), CreateMemoryMappedFile)
             };
-
-            return ret;
         }
     }
 }

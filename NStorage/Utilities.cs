@@ -1217,9 +1217,7 @@ namespace NStorage
             var cl = GetStreamReaderCharLen(reader);
             var cp = GetStreamReaderCharPos(reader);
 
-            var result = reader.BaseStream.Position + (cp - cl) * 2; // pessimistic alignment
-
-            return result;
+            return reader.BaseStream.Position + (cp - cl) * 2; // pessimistic alignment
         }
 
         private static void SetBaseActualPos(ref StreamReader reader)

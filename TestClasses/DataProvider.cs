@@ -63,7 +63,7 @@ namespace TestClasses
 
         public static double[][][] CreateIrregular3DPrimitive()
         {
-            double[][][] a = new double[5][][] { 
+            return new double[5][][] { 
                                     new double[][] {new double[] {1.11, 1.12, 1.13}, new double[] {1.21, 1.22}, new double[] {1.31, 1.32, 1.33}}, 
                                     new double[][] {new double[] {2.11,2.12}},
                                     new double[][] {new double[] {3.11}, new double[] {3.21, 3.22}, new double[] {3.31, 3.32, 3.33}, new Double[] {3.41, 3.42, 3.43, 3.44}},
@@ -71,18 +71,16 @@ namespace TestClasses
                                     new double[][] {new double[] {5.11}, new double[] {5.21, 5.22}, null, null}
             
             };
-            return a;
         }
 
         public static object[][][] CreateIrregular3DStructured()
         {
-            object[][][] a = new object[4][][] { 
+            return new object[4][][] { 
                                     new object[][] {new object[] {"1.11", null, "1.13"}, new object[] {new DateTime(1, 2, 1), new DateTime(1, 2, 2)}, new object[] {null, null, null}}, 
                                     new object[][] {new object[] {"2.11","2.12"}},
                                     null,
                                     new object[][] {new object[] {"4.11"}, new object[] {"4.21", "4.22"}, null, null}
             };
-            return a;
         }
 
         public static General CreateGeneral()
@@ -139,9 +137,8 @@ namespace TestClasses
 
         public static Nested.NestedClass CreateNestedClass(int enumord)
         {
-            Nested.NestedClass nc = new Nested.NestedClass("Nested Class Object #" + enumord.ToString(),
+            return new Nested.NestedClass("Nested Class Object #" + enumord.ToString(),
                 (Nested.NestedEnum)enumord);
-            return nc;
         }
 
         public static Nested CreateNestedTypes()
@@ -155,9 +152,8 @@ namespace TestClasses
 
         public static NestedGenerics<T>.NestedGenericClass CreateNestedGenericClass<T>()
         {
-            NestedGenerics<T>.NestedGenericClass nc = new NestedGenerics<T>.NestedGenericClass(
+            return new NestedGenerics<T>.NestedGenericClass(
                 "Nested Class Object", NestedGenerics<T>.NestedGenericEnum.ngeFive);
-            return nc;
         }
 
         public static NestedGenerics<T> CreateNestedGenerics<T>(T value)
