@@ -23,7 +23,7 @@ namespace NStorage {
     public bool ExternalStreams {get; set;}
     /// <summary>if true uses objects out-of-file-system to store array data</summary>
     public bool ExternalArrays {get; set;}
-    /// <summary>Mininal length of arrays to be stored as external objects</summary>
+    /// <summary>Minimal length of arrays to be stored as external objects</summary>
     public long InternalArrayLength {get;set;}
 
     public static FileStoreOptions DefaultFile() {

@@ -63,7 +63,7 @@ namespace Tasking
         }
 
         /// <summary>
-        /// отображаем времмя
+        /// отображаем время
         /// </summary>
         private void ShowTime()
         {
@@ -231,7 +231,7 @@ namespace Tasking
                 
                 if (threadProcessor.IsFinished)
                 {
-                    // поток уже завершён- не обрывыаем
+                    // поток уже завершён- не обрываем
                     return;
                 }
 

@@ -13,7 +13,7 @@ namespace Tasking {
 		private Exception exception = null;	// exception that could be raised by before
 
 		/// <summary>
-		/// Executes a task in another thread, and handles exceptions within, interpeted as false result.
+		/// Executes a task in another thread, and handles exceptions within, interpreted as false result.
 		/// Then, when the aTask was finished, runs the after task.
 		/// </summary>
 		/// <param name="aTask">the task to execute</param>

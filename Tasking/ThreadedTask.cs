@@ -30,12 +30,12 @@ namespace Tasking {
 		protected internal DateTime finishTime;
 
 		/// <summary>
-		/// The threaded execution caller - to be overriden
+		/// The threaded execution caller - to be overridden
 		/// </summary>
 		internal abstract void DoTask();
 
 		/// <summary>
-		/// contruct new task
+		/// construct new task
 		/// </summary>
 		/// <param name="aTask">the time-consuming task</param>
 		/// <param name="aReport">task report response or null</param>
@@ -86,7 +86,7 @@ namespace Tasking {
 		}
 		
 		/// <summary>
-		/// contructs new simple task for task processor
+		/// constructs new simple task for task processor
 		/// </summary>
 		/// <param name="aTask">the task</param>
 		/// <param name="aReport">the worker provide report response</param>
@@ -98,7 +98,7 @@ namespace Tasking {
 	/// </summary>
 	internal class SafeThreadedTask : ThreadedTask {
 		/// <summary>
-		/// after abort call, and rollback finished, moniors if thre
+		/// after abort call, and rollback finished, monitors if there
 		/// exception was raised
 		/// </summary>
 		protected internal Exception exception = null;
@@ -129,7 +129,7 @@ namespace Tasking {
 		/// </summary>
 		internal Exception Exception { get { return this.exception; } }
 		/// <summary>
-		/// constructs new task with exception hadling and thread abort
+		/// constructs new task with exception handling and thread abort
 		/// </summary>
 		/// <param name="aTask">the task</param>
 		/// <param name="aReport">the worker report response</param>
@@ -161,8 +161,8 @@ namespace Tasking {
 		}
 
 		/// <summary>
-		/// consturcts new task, that will wait until a particular thread is finished,
-		/// and that will eventually perform the taks
+		/// constructs new task, that will wait until a particular thread is finished,
+		/// and that will eventually perform the task
 		/// </summary>
 		/// <param name="aTask">the task to perform</param>
 		/// <param name="aReport">the report task result</param>
