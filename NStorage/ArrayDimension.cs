@@ -257,7 +257,7 @@ namespace NStorage
 
                 for (int i = this.rank - 2; i >= dimindex; i--)
                 {
-                    if ((indexes[i + 1] >= 0) && (this.lengths[i + 1] > 0))
+                    if ((indexes[i + 1] >= 0) && (this.lengths[i] > 0))
                     {
                         indexes[i] = 0;
                     }

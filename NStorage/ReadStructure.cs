@@ -34,7 +34,7 @@ namespace NStorage
 			TypesDataRecord tdr = new TypesDataRecord ();
 			bool result = tdr.Find (reader);
 			if (result) {
-				bool cres = true;
+				bool cres = false;
 				string line;
 				while ((line = reader.ReadLine ()) != null) {
 					if (Utilities.IsEmptyLine (line)) {
@@ -1013,7 +1013,8 @@ namespace NStorage
 									item.Fields [i] = new FieldDataItemNotFoundError (item.Fields [i] as FieldDataItem);
 								}
 							}
-						} catch (Exception) {
+						} catch (Exception exp) {
+							item.Fields [i] = new FieldDataItemExceptionError (exp);
 						}
 					}
 				}

@@ -85,6 +85,7 @@ namespace NStorage
 					TypeProvider tp = new TypeProvider(GetType, GetGeneric, GetStorer);
 					readStructure = new ReadStructure(tp);
 					readStructure.ReadBlockBegin = readStructure.ReadTypes(currentReader);
+					if (!rl) currentReader.Close();
 				}
 			}
 			catch (Exception)

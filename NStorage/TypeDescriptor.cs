@@ -111,7 +111,8 @@ namespace NStorage
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            object key = (this is ErrorTypeDescriptor) ? (object)Name : TargetType;
+            return (key == null) ? 0 : key.GetHashCode();
         }
 
         public abstract List<TypeDescriptor> ParameterDescriptors

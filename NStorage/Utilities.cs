@@ -554,7 +554,7 @@ namespace NStorage
             var result = String.Empty;
 
             if (type == typeof(object) || type.Namespace == "System")
-                result = type.Name;
+                result = type.IsNested ? type.FullName.Substring(type.Namespace.Length + 1) : type.Name;
             else
                 result = type.FullName;
 

@@ -47,6 +47,7 @@ namespace Tests
             Assert.True(ArrayDimension.ParseParameters("3:4", ArrayType.Regular, 2, out d));
             Assert.Equal(new int[] { 3, 4 }, ((RegularArrayDimension)d).Lengths);
             Assert.Equal(12ul, d.CalculateTotalItemCount());
+            Assert.Equal(-1, new RegularArrayDimension(new int[] { 0, 3 }).CreateIndexes()[0]);
 
             Assert.True(ArrayDimension.ParseParameters("3:<3:NULL:2>", ArrayType.Irregular, 2, out d));
             List<IrregularArrayDimension> rows = ((IrregularArrayDimension)d).Dimensions;
@@ -123,6 +124,25 @@ namespace Tests
             Assert.Equal("TestClasses.Nested.NestedEnum", TypeDescriptor.CreateTypeDescriptor(typeof(TestClasses.Nested.NestedEnum)).FullName);
             Assert.Equal("Double[][]", TypeDescriptor.CreateTypeDescriptor(typeof(double[][])).FullName);
             Assert.Equal("Double[,]", TypeDescriptor.CreateTypeDescriptor(typeof(double[,])).FullName);
+            Assert.Equal("Environment.SpecialFolder", TypeDescriptor.CreateTypeDescriptor(typeof(Environment.SpecialFolder)).FullName);
+
+            HashSet<TypeDescriptor> set = new HashSet<TypeDescriptor>();
+            set.Add(TypeDescriptor.CreateTypeDescriptor(typeof(List<int>)));
+            Assert.False(set.Add(TypeDescriptor.CreateTypeDescriptor(typeof(List<int>))));
+        }
+
+        [Fact]
+        public void TypesBlockReadsOnlyUpToItsOwnEnd()
+        {
+            Assert.True(ReadTypes("[BLOCK:TYPES]", "[BLOCKEND:TYPES]"));
+            Assert.False(ReadTypes("[BLOCK:TYPES]"));
+            Assert.False(ReadTypes("[BLOCK:TYPES]", "[BLOCK:OBJECTS]"));
+        }
+
+        static bool ReadTypes(params string[] lines)
+        {
+            byte[] text = System.Text.Encoding.Unicode.GetBytes(string.Join("\r\n", lines));
+            return new ReadStructure(null).ReadTypes(new StreamReader(new MemoryStream(text), System.Text.Encoding.Unicode));
         }
     }
 }

@@ -68,18 +68,28 @@ namespace Tests
             Assert.Equal(7, root.PrivateInt);
             Assert.Equal(7.5, root.PrivateDouble);
             Assert.Equal(Enumerated.Zero, root.PrivateEnum);
+
+            string path = TempNodf("TestClasses.Primitive", "DATA privateInt:Double", "/", "VALUE=7.5", "\\");
+            s = Read(path, out done);
+            File.Delete(path);
+            Assert.Contains("EXCEPTION: System.ArgumentException", BaseObjectDataItem.PrintList(s.GetErrorInformation()));
+        }
+
+        [Fact]
+        public void FileThatIsNotNodfIsClosedAgain()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "text", Encoding.Unicode);
+            Assert.False(new FileSerializer(FormatAttributes.DefaultFormat, path).PrepareDeserialization());
+            new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            File.Delete(path);
         }
 
         [Fact]
         public void RegisteredStorerRebuildsTheObjectThroughToObject()
         {
             TypeRepository.Global.SetStorer(new TemperatureStorerReg());
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, string.Join("\r\n", new string[] {
-                "[BLOCK:FORMAT]", "Format=NODF", "Version=1.0", "[BLOCKEND:FORMAT]",
-                "[BLOCK:INFORMATION]", "Root=Tests.Temperature", "Types=2", "Objects=1", "[BLOCKEND:INFORMATION]",
-                "[BLOCK:OBJECTS]", "OBJECT~0:Tests.Temperature", "{", "DATA celsius:Double", "/", "VALUE=20", "\\", "}",
-                "[BLOCKEND:OBJECTS]", "" }), Encoding.Unicode);
+            string path = TempNodf("Tests.Temperature", "DATA celsius:Double", "/", "VALUE=20", "\\");
 
             bool done;
             FileSerializer s = Read(path, out done);
@@ -87,6 +97,20 @@ namespace Tests
 
             Assert.True(done);
             Assert.Equal(293.15, Assert.IsType<Temperature>(s.Root).Kelvin, 6);
+        }
+
+        /// <summary>
+        /// Writes a NODF file whose one object, the root, holds the given member lines.
+        /// </summary>
+        static string TempNodf(string root, params string[] members)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, string.Join("\r\n", new string[] {
+                "[BLOCK:FORMAT]", "Format=NODF", "Version=1.0", "[BLOCKEND:FORMAT]",
+                "[BLOCK:INFORMATION]", "Root=" + root, "Types=2", "Objects=1", "[BLOCKEND:INFORMATION]",
+                "[BLOCK:OBJECTS]", "OBJECT~0:" + root, "{", string.Join("\r\n", members), "}",
+                "[BLOCKEND:OBJECTS]", "" }), Encoding.Unicode);
+            return path;
         }
 
         /// <summary>
