@@ -123,7 +123,7 @@ namespace TestClasses
         public static MMFContainer CreateMMFContainer()
         {
             long length = 1024 * 1024;
-            MemoryMappedFile file = MemoryMappedFile.CreateNew("testMap", length);
+            MemoryMappedFile file = MemoryMappedFile.CreateNew("testMap" + Guid.NewGuid(), length);
             Stream mmfStream = file.CreateViewStream(0, length);
             mmfStream.Position = 0;
             for (long i = 0; i < length; i++)
@@ -131,6 +131,7 @@ namespace TestClasses
                 byte b = (byte)(1 + i);
                 mmfStream.WriteByte(b);
             }
+            mmfStream.Dispose();
 
             return new MMFContainer(file);
         }

@@ -176,7 +176,7 @@ namespace TestClasses
 
         public MMFContainer(MemoryMappedFile f)
         {
-            zeroFile = MemoryMappedFile.CreateNew("zeroMap", 256);
+            zeroFile = MemoryMappedFile.CreateNew("zeroMap" + Guid.NewGuid(), 256);
             mmFile = f;
         }
 

@@ -86,6 +86,13 @@ namespace Tests
         }
 
         [Fact]
+        public void DataProviderCreatesMappedContainersSideBySide()
+        {
+            MMFContainer first = DataProvider.CreateMMFContainer();
+            Assert.NotSame(first.ZeroFile, DataProvider.CreateMMFContainer().ZeroFile);
+        }
+
+        [Fact]
         public void RegisteredStorerRebuildsTheObjectThroughToObject()
         {
             TypeRepository.Global.SetStorer(new TemperatureStorerReg());
