@@ -46,9 +46,14 @@ namespace NStorageReader
 
                         this.ReadStructureFrame.Structure = s.ReadStructure;
                     }
+                    else
+                    {
+                        MessageBox.Show(this, "Not a NODF file: " + dlg.FileName, Title);
+                    }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(this, ex.Message, Title);
                 }
             }
         }
