@@ -71,7 +71,7 @@ namespace Tasking
             TimeSpan executingTime = current - startTime;
             string timeSpent = Tasking.Resources.TimeSpent + ": " + TaskProcessor.TimeToString(executingTime);
             string timeLeft = String.Empty; 
-            if (statusProvider != null && statusProvider.Status != null && statusProvider.Status.Current != 0 && !statusProvider.Status.IsCanceled)
+            if (statusProvider != null && statusProvider.Status != null && statusProvider.Status.Current > 0 && !statusProvider.Status.IsCanceled)
             {
                 executingTime = statusProvider.Status.LastSetTime - startTime;
 
@@ -146,7 +146,7 @@ namespace Tasking
         /// </summary>
         private void ShowUnknownStatus()
         {
-            labelTaskName.Content = Thread.CurrentThread.Name;
+            labelTaskName.Content = (threadProcessor != null && threadProcessor.Thread != null) ? threadProcessor.Thread.Name : null;
             labelCurrentOperation.Content = Tasking.Resources.UnknownOperation;
             progressBarProgress.Value = 100;
             labelPercent.Content = Tasking.Resources.UnknownPercent;
